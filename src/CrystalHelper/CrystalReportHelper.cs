@@ -645,19 +645,19 @@ namespace CrystalHelper
             {
                 return formulaField.Company;
             }
-            if (formulaName == StaticFields.FormulaGroupBy)
+            if (formulaName == StaticFields.FormulaGroupBy && !string.IsNullOrEmpty(formulaField.GroupBy))
             {
                 return formulaField.GroupBy;
             }
-            if (formulaName == StaticFields.FormulaMyGroup)
+            if (formulaName == StaticFields.FormulaMyGroup && !string.IsNullOrEmpty(formulaField.MyGroup))
             {
                 return formulaField.MyGroup;
             }
-            if (formulaName == StaticFields.FormulaMyGroupName)
+            if (formulaName == StaticFields.FormulaMyGroupName && !string.IsNullOrEmpty(formulaField.MyGroupName))
             {
                 return formulaField.MyGroupName;
             }
-            if (formulaName == StaticFields.FormulaMyName)
+            if (formulaName == StaticFields.FormulaMyName && !string.IsNullOrEmpty(formulaField.MyName))
             {
                 return formulaField.MyName;
             }
@@ -673,7 +673,7 @@ namespace CrystalHelper
             {
                 return formulaField.Notes;
             }
-            if (formulaName == StaticFields.FormulaSeparatePage)
+            if (formulaName == StaticFields.FormulaSeparatePage && !string.IsNullOrEmpty(formulaField.SeparatePage))
             {
                 return formulaField.SeparatePage;
             }
