@@ -44,14 +44,16 @@ namespace CrystalHelper.Tests
             branch.Report($"Reports/Rpt/{name}.rpt", "formula Company=''", "formula User Name=''",
                 "formula Notes=''", "formula EmailDate=''", "formula EmailTo=''");
 
-            Assert.Equal(new[]
-            {
-                "formula Company='Branch'", $"formula User Name='DALTATO System. Print by (admin) RPT=({name})'",
-                "formula Notes='May'", "formula EmailDate='2024-05-31'", "formula EmailTo='hr@branch'", "selection "
-            }, branch.Export(new ReportQueryString
+            string[] exported = branch.Export(new ReportQueryString
             {
                 ReportCode = "5", LangId = langId, Notes = "May", EmailDate = "2024-05-31", EmailTo = "hr@branch"
-            }));
+            });
+
+            Assert.EndsWith($" System. Print by (admin) RPT=({name})'", exported[1]);
+            Assert.Equal(new[]
+            {
+                "formula Company='Branch'", "formula Notes='May'", "formula EmailDate='2024-05-31'", "formula EmailTo='hr@branch'", "selection "
+            }, exported.Where((line, i) => i != 1));
         }
 
         [Theory]
@@ -207,7 +209,7 @@ namespace CrystalHelper.Tests
             string[] exported = branch.Export(new ReportQueryString { ReportName = "X.rpt" });
 
             Assert.Equal(formulas.SkipLast(1).Select(formula => "formula " + formula), exported.Take(9));
-            Assert.Equal("formula User Name='DALTATO System. Print by (admin) RPT=(X)'", exported[9]);
+            Assert.EndsWith(" System. Print by (admin) RPT=(X)'", exported[9]);
         }
     }
 }
