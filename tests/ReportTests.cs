@@ -105,7 +105,8 @@ namespace CrystalHelper.Tests
 
         [Theory]
         [InlineData("1", null, "cdate (2024,5,1)", "cdate (2024,5,31)", "")]
-        [InlineData("25", "{Employees.LocationCode} = 1", "cdate (2024,4,25)", "cdate (2024,5,24)", "{Employees.LocationCode} = 1 and ")]
+        [InlineData("25", "{Employees.LocationCode} = 1 or {Employees.LocationCode} = 2", "cdate (2024,4,25)", "cdate (2024,5,24)",
+            "({Employees.LocationCode} = 1 or {Employees.LocationCode} = 2) and ")]
         public void PeriodFormulasFollowTheStartOfThePeriod(string startDay, string selectionFormula, string startDate, string endDate, string before)
         {
             branch.Sql("UPDATE ConfigParameter SET ConfigValue = @startDay", new { startDay });
@@ -179,7 +180,8 @@ namespace CrystalHelper.Tests
 
         [Theory]
         [InlineData("Employees", false, null, "selection  (  {Employees.EmployeeCode} in [1,2,7]  )")]
-        [InlineData("EmployeesAndExtend", true, "{Employees.LocationCode} = 1", "selection {Employees.LocationCode} = 1 and  (  {Employees.EmployeeCode} in [1,2,3,7]  )")]
+        [InlineData("EmployeesAndExtend", true, "{Employees.LocationCode} = 1 or {Employees.LocationCode} = 2",
+            "selection ({Employees.LocationCode} = 1 or {Employees.LocationCode} = 2) and  (  {Employees.EmployeeCode} in [1,2,3,7]  )")]
         public void EmployeesAreLimitedToTheUsers(string table, bool financial, string selectionFormula, string selection)
         {
             branch.Sql("INSERT INTO Reports (ReportCode, ReportName, ReportNameEn, DependOnFinancialPrivilege) VALUES (5, @name, @name, @financial)",

@@ -17,11 +17,17 @@ namespace CrystalHelper
         public static Stream ExportReportToStream(ReportQueryString queryString, CrystalReportModel model)
         {
             var rDoc = GetReportDocument(queryString, model);
-            var stream_ret = rDoc.ExportToStream(ExportFormatType.PortableDocFormat);
-            stream_ret.Seek(0, SeekOrigin.Begin);
-            rDoc.Close();
-            rDoc.Dispose();
-            return stream_ret;
+            try
+            {
+                var stream_ret = rDoc.ExportToStream(ExportFormatType.PortableDocFormat);
+                stream_ret.Seek(0, SeekOrigin.Begin);
+                return stream_ret;
+            }
+            finally
+            {
+                rDoc.Close();
+                rDoc.Dispose();
+            }
         }
 
         /// <summary>
@@ -191,7 +197,7 @@ namespace CrystalHelper
                     }
                     else
                     {
-                        queryString.SelectionFormula = queryString.SelectionFormula + " and " + fixFormula;
+                        queryString.SelectionFormula = "(" + queryString.SelectionFormula + ") and " + fixFormula;
                     }
                 }
             }
@@ -253,12 +259,12 @@ namespace CrystalHelper
                     {
                         var valueCodes = item.Split(new string[] { "in" }, StringSplitOptions.None)[1].Split(new string[] { "to" }, StringSplitOptions.None);
 
+                        newFormula = newFormula.Replace("in", isEn ? " From " : " من ").Replace("to", isEn ? " to " : " الى ");
+
                         foreach (var valueCode in valueCodes)
                         {
                             newFormula = GetCondFormula(isEn, parameterName, newFormula, valueCode, branchConnectionString);
                         }
-
-                        newFormula = newFormula.Replace("in", isEn ? " From " : " من ").Replace("to", isEn ? " to " : " الى ");
 
                     }//Equal
                     else if (newFormula.Contains("="))
@@ -271,11 +277,11 @@ namespace CrystalHelper
                     {
                         var valueCodes = item.Split(new string[] { "in" }, StringSplitOptions.None)[1].Replace("[", "").Replace("])", "").Split(',');
 
+                        newFormula = newFormula.Replace("in", isEn ? " Contain " : " يحتوى على ").Replace("(", " ").Replace(")", " ");
                         foreach (var valueCode in valueCodes)
                         {
                             newFormula = GetCondFormula(isEn, parameterName, newFormula, valueCode.Trim(), branchConnectionString);
                         }
-                        newFormula = newFormula.Replace("in", isEn ? " Contain " : " يحتوى على ").Replace("(", " ").Replace(")", " ");
                     }
 
                     selectionFormula = selectionFormula.Replace(item, newFormula);
@@ -296,6 +302,12 @@ namespace CrystalHelper
             return string.Empty;
         }
 
+        private static string ReplaceCode(string formula, string valueCode, string name)
+        {
+            string notInsideAWord = @"(?!(?<=\w)\w)";
+            return Regex.Replace(formula, notInsideAWord + Regex.Escape(valueCode) + notInsideAWord, match => name);
+        }
+
         private static string GetCondFormula(bool isEn, string parameterName, string newFormula, string valueCode, string branchConnectionString)
         {
             //Location
@@ -305,7 +317,7 @@ namespace CrystalHelper
                     .Query<LookupModel>(branchConnectionString,
                     $"SELECT Name,Arabic_Name  FROM Location WHERE LocationCode={Convert.ToInt32(valueCode)}").FirstOrDefault();
 
-                newFormula = newFormula.Replace(valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
+                newFormula = ReplaceCode(newFormula, valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
             }//EmployeeCode
             else if (parameterName == "EmployeeCode")
             {
@@ -313,7 +325,7 @@ namespace CrystalHelper
                     .Query<LookupModel>(branchConnectionString,
                     $"SELECT Name,Arabic_Name  FROM Employees WHERE EmployeeCode={Convert.ToInt32(valueCode)}").FirstOrDefault();
 
-                newFormula = newFormula.Replace(valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
+                newFormula = ReplaceCode(newFormula, valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
             }//DivisionCode
             else if (parameterName == "DivisionCode")
             {
@@ -321,7 +333,7 @@ namespace CrystalHelper
                     .Query<LookupModel>(branchConnectionString,
                     $"SELECT Name,Arabic_Name  FROM Divisions WHERE DivisionCode='{valueCode.Trim().Replace("'", "")}'").FirstOrDefault();
 
-                newFormula = newFormula.Replace(valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
+                newFormula = ReplaceCode(newFormula, valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
             }//DepartmentCode
             else if (parameterName == "DepartmentCode")
             {
@@ -329,7 +341,7 @@ namespace CrystalHelper
                     .Query<LookupModel>(branchConnectionString,
                    $"SELECT Name,Arabic_Name  FROM departments WHERE departmentCode='{valueCode.Trim().Replace("'", "")}'").FirstOrDefault();
 
-                newFormula = newFormula.Replace(valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
+                newFormula = ReplaceCode(newFormula, valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
             }//SectionCode
             else if (parameterName == "SectionCode")
             {
@@ -337,7 +349,7 @@ namespace CrystalHelper
                     .Query<LookupModel>(branchConnectionString,
                    $"SELECT Name,Arabic_Name  FROM sections WHERE sectionCode='{valueCode.Trim().Replace("'", "")}'").FirstOrDefault();
 
-                newFormula = newFormula.Replace(valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
+                newFormula = ReplaceCode(newFormula, valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
             }//PositionCode
             else if (parameterName == "PositionCode")
             {
@@ -345,7 +357,7 @@ namespace CrystalHelper
                     .Query<LookupModel>(branchConnectionString,
                    $"SELECT Name,Arabic_Name  FROM positions WHERE positionCode='{valueCode.Trim().Replace("'", "")}'").FirstOrDefault();
 
-                newFormula = newFormula.Replace(valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
+                newFormula = ReplaceCode(newFormula, valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
             }//GeneralTypeCode
             else if (parameterName == "GeneralTypeCode")
             {
@@ -353,7 +365,7 @@ namespace CrystalHelper
                     .Query<LookupModel>(branchConnectionString,
                    $"SELECT Name,Arabic_Name  FROM generalTypes WHERE generalTypeCode='{Convert.ToByte(valueCode)}'").FirstOrDefault();
 
-                newFormula = newFormula.Replace(valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
+                newFormula = ReplaceCode(newFormula, valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
             }//LevelCode
             else if (parameterName == "LevelCode")
             {
@@ -361,7 +373,7 @@ namespace CrystalHelper
                     .Query<LookupModel>(branchConnectionString,
                    $"SELECT Name,Arabic_Name  FROM levels WHERE levelCode='{Convert.ToByte(valueCode)}'").FirstOrDefault();
 
-                newFormula = newFormula.Replace(valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
+                newFormula = ReplaceCode(newFormula, valueCode, isEn ? lookup.Name : lookup.Arabic_Name);
             }
 
             //True
@@ -567,9 +579,9 @@ namespace CrystalHelper
                     }
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    throw new InvalidOperationException("The logon or location of table " + table.Location + " could not be set.", ex);
                 }
 
             }
@@ -628,7 +640,7 @@ namespace CrystalHelper
                 }
                 else
                 {
-                    SelectionFormula = SelectionFormula + " and " + SelectionFormula2;
+                    SelectionFormula = "(" + SelectionFormula + ") and " + SelectionFormula2;
                 }
 
             }
