@@ -61,7 +61,7 @@ namespace CrystalHelper
             if (!string.IsNullOrEmpty(queryString.SelectionFormula))
             {
                 formulaField.Cond = 
-                    GetDisplayCondtion(queryString.SelectionFormula, langId, model.BranchConnectionString);
+                    GetDisplayCondition(queryString.SelectionFormula, langId, model.BranchConnectionString);
             }
 
             if (!string.IsNullOrEmpty(queryString.ReportCode))
@@ -233,7 +233,7 @@ namespace CrystalHelper
                 model, queryString.SrchYear, month.ToString("00"), readPayRoll, isFinancialPrivilege);
         }
 
-        static string GetDisplayCondtion(string selectionFormula, int languageId, string branchConnectionString)
+        static string GetDisplayCondition(string selectionFormula, int languageId, string branchConnectionString)
         {
             try
             {
