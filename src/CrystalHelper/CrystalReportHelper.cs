@@ -19,9 +19,9 @@ namespace CrystalHelper
             var rDoc = GetReportDocument(queryString, model);
             try
             {
-                var stream_ret = rDoc.ExportToStream(ExportFormatType.PortableDocFormat);
-                stream_ret.Seek(0, SeekOrigin.Begin);
-                return stream_ret;
+                var stream = rDoc.ExportToStream(ExportFormatType.PortableDocFormat);
+                stream.Seek(0, SeekOrigin.Begin);
+                return stream;
             }
             finally
             {
@@ -80,25 +80,25 @@ namespace CrystalHelper
                 if (report.ShowGroup && !string.IsNullOrEmpty(queryString.DefaultGroupCode))
                 {
                     var defaultGroupTableCode = report.DefaultTableGroupPrefix;
-                    var tempTable = DapperDataLayer.Query<ReportGroupTableModel>(model.BranchConnectionString, $"SELECT *  FROM ReportGroupTable WHERE ReportGroupTableCode={defaultGroupTableCode.GetValueOrDefault()}").FirstOrDefault();
+                    var groupTable = DapperDataLayer.Query<ReportGroupTableModel>(model.BranchConnectionString, $"SELECT *  FROM ReportGroupTable WHERE ReportGroupTableCode={defaultGroupTableCode.GetValueOrDefault()}").FirstOrDefault();
 
                     var defaultGroupColumnCode = Convert.ToInt32(queryString.DefaultGroupCode);
-                    var tempColumn = DapperDataLayer.Query<ReportGroupColumnModel>(model.BranchConnectionString,
+                    var groupColumn = DapperDataLayer.Query<ReportGroupColumnModel>(model.BranchConnectionString,
                         $"SELECT *  FROM ReportGroupColumn WHERE ReportGroupColumnCode={defaultGroupColumnCode}")
                         .FirstOrDefault();
 
-                    formulaField.GroupBy = langId == 2 ? "'Group By " + tempColumn.Name + "'" :
-                        "'يقسم ب" + tempColumn.Arabic_Name + "'";
+                    formulaField.GroupBy = langId == 2 ? "'Group By " + groupColumn.Name + "'" :
+                        "'يقسم ب" + groupColumn.Arabic_Name + "'";
 
-                    formulaField.MyGroup = "{" + tempTable.Name + "."
-                        + tempColumn.ColumnName + "}";
+                    formulaField.MyGroup = "{" + groupTable.Name + "."
+                        + groupColumn.ColumnName + "}";
 
-                    formulaField.MyGroupName = langId == 2 ? "{" + tempColumn.TableName + ".Name}" :
-                        "{" + tempColumn.TableName + ".Arabic_Name}";
+                    formulaField.MyGroupName = langId == 2 ? "{" + groupColumn.TableName + ".Name}" :
+                        "{" + groupColumn.TableName + ".Arabic_Name}";
 
 
-                    formulaField.MyName = langId == 2 ? "'" + tempColumn.Name + "'" :
-                        "'" + tempColumn.Arabic_Name + "'";
+                    formulaField.MyName = langId == 2 ? "'" + groupColumn.Name + "'" :
+                        "'" + groupColumn.Arabic_Name + "'";
 
                     formulaField.SeparatePage = queryString.SeparatePage;
                 }
@@ -124,10 +124,10 @@ namespace CrystalHelper
                     && report.ShowMonthAndYear)
                 {
 
-                    var idzFormula = reportFormula.Select(x => x.ReportVariableFormulaCode).ToList();
+                    var formulaCodes = reportFormula.Select(x => x.ReportVariableFormulaCode).ToList();
 
                     var reportVariableFormula = DapperDataLayer.Query<ReportVariableFormulaModel>(model.BranchConnectionString, "SELECT *  FROM ReportVariableFormula").ToList()
-                        .Where(x => idzFormula.Contains(x.ReportVariableFormulaCode)).ToList();
+                        .Where(x => formulaCodes.Contains(x.ReportVariableFormulaCode)).ToList();
 
                     foreach (var item in reportVariableFormula)
                     {
@@ -240,14 +240,14 @@ namespace CrystalHelper
                 bool isEn = languageId == 2;
                 var parameters = DapperDataLayer.Query<ParameterModel>(branchConnectionString, "SELECT * from [Parameters]").ToList();
 
-                string r = @"\{([^}]*)\}";
+                string fieldPattern = @"\{([^}]*)\}";
                 var splitFormula = selectionFormula.Split(new string[] { "and" }, StringSplitOptions.None);
 
                 selectionFormula = selectionFormula.Replace("and", " و ");
 
                 foreach (var item in splitFormula)
                 {
-                    string withOutCurlyBraces = Regex.Matches(item, r)[0].Groups[1].Value;
+                    string withOutCurlyBraces = Regex.Matches(item, fieldPattern)[0].Groups[1].Value;
                     var parameterName = withOutCurlyBraces.Split('.')[1];
 
                     var selectedParameter = parameters.Where(x => x.ParameterName == parameterName).FirstOrDefault();
@@ -616,31 +616,31 @@ namespace CrystalHelper
 
                 inList.Add(model.EmployeeCode.GetValueOrDefault());
 
-                string SelectionFormula2 = " ( ";
+                string employeeFormula = " ( ";
 
                 for (int i = 0; i < inListCount; i++)
                 {
                     if (i != 0)
                     {
-                        SelectionFormula2 = SelectionFormula2 + " or ";
+                        employeeFormula = employeeFormula + " or ";
                     }
-                    var emps_List = inList.Skip(i * 1000).Take(1000).ToList();
+                    var employeeCodes = inList.Skip(i * 1000).Take(1000).ToList();
 
-                    string emps = String.Join(",", emps_List);
+                    string emps = String.Join(",", employeeCodes);
 
-                    string selectionFormula2 = " {Employees.EmployeeCode} in [" + emps + "]";
+                    string employeeCodesFormula = " {Employees.EmployeeCode} in [" + emps + "]";
 
 
-                    SelectionFormula2 = SelectionFormula2 + selectionFormula2;
+                    employeeFormula = employeeFormula + employeeCodesFormula;
                 }
-                SelectionFormula2 = SelectionFormula2 + "  )";
+                employeeFormula = employeeFormula + "  )";
                 if (string.IsNullOrEmpty(SelectionFormula))
                 {
-                    SelectionFormula = SelectionFormula + SelectionFormula2;
+                    SelectionFormula = SelectionFormula + employeeFormula;
                 }
                 else
                 {
-                    SelectionFormula = "(" + SelectionFormula + ") and " + SelectionFormula2;
+                    SelectionFormula = "(" + SelectionFormula + ") and " + employeeFormula;
                 }
 
             }
