@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Languages = CrystalHelper.Model.Enum.Languages;
 
 namespace CrystalHelper
 {
@@ -52,7 +53,7 @@ namespace CrystalHelper
                 formulaField.EmailTo = "'" + queryString.EmailTo + "'";
             }
 
-            int langId = 2;
+            int langId = (int)Languages.English;
             if (!string.IsNullOrEmpty(queryString.LangId))
             {
                 langId = Convert.ToInt32(queryString.LangId);
@@ -74,7 +75,7 @@ namespace CrystalHelper
 
                 if (string.IsNullOrEmpty(queryString.ReportName))
                 {
-                    queryString.ReportName = langId == 2 ? report.ReportNameEn : report.ReportName;
+                    queryString.ReportName = langId == (int)Languages.English ? report.ReportNameEn : report.ReportName;
                 }
 
                 if (report.ShowGroup && !string.IsNullOrEmpty(queryString.DefaultGroupCode))
@@ -87,17 +88,17 @@ namespace CrystalHelper
                         $"SELECT *  FROM ReportGroupColumn WHERE ReportGroupColumnCode={defaultGroupColumnCode}")
                         .FirstOrDefault();
 
-                    formulaField.GroupBy = langId == 2 ? "'Group By " + groupColumn.Name + "'" :
+                    formulaField.GroupBy = langId == (int)Languages.English ? "'Group By " + groupColumn.Name + "'" :
                         "'يقسم ب" + groupColumn.Arabic_Name + "'";
 
                     formulaField.MyGroup = "{" + groupTable.Name + "."
                         + groupColumn.ColumnName + "}";
 
-                    formulaField.MyGroupName = langId == 2 ? "{" + groupColumn.TableName + ".Name}" :
+                    formulaField.MyGroupName = langId == (int)Languages.English ? "{" + groupColumn.TableName + ".Name}" :
                         "{" + groupColumn.TableName + ".Arabic_Name}";
 
 
-                    formulaField.MyName = langId == 2 ? "'" + groupColumn.Name + "'" :
+                    formulaField.MyName = langId == (int)Languages.English ? "'" + groupColumn.Name + "'" :
                         "'" + groupColumn.Arabic_Name + "'";
 
                     formulaField.SeparatePage = queryString.SeparatePage;
@@ -111,7 +112,7 @@ namespace CrystalHelper
                         $"SELECT *  FROM ReportSortTable WHERE ReportSortTableCode={Convert.ToInt32(queryString.SortableByCode)}")
                         .FirstOrDefault();
 
-                    formulaField.MySort = "{" + (langId == 2 ? sortableBy.TableName + "." + sortableBy.ColumnNameEn :
+                    formulaField.MySort = "{" + (langId == (int)Languages.English ? sortableBy.TableName + "." + sortableBy.ColumnNameEn :
                         sortableBy.TableName + "." + sortableBy.ColumnNameAr) + "}";
                 }
 
@@ -237,7 +238,7 @@ namespace CrystalHelper
         {
             try
             {
-                bool isEn = languageId == 2;
+                bool isEn = languageId == (int)Languages.English;
                 var parameters = DapperDataLayer.Query<ParameterModel>(branchConnectionString, "SELECT * from [Parameters]").ToList();
 
                 string fieldPattern = @"\{([^}]*)\}";
@@ -419,14 +420,14 @@ namespace CrystalHelper
             //Consolidated Report
             else if (!string.IsNullOrEmpty(isConsolidatedReport) && Convert.ToBoolean(isConsolidatedReport))
             {
-                int lang = 1;
+                int lang = (int)Languages.Arabic;
                 string lngPath = "Arabic";
                 if (!string.IsNullOrEmpty(langId))
                 {
                     lang = Convert.ToInt32(langId);
                 }
 
-                if (lang == 2)
+                if (lang == (int)Languages.English)
                     lngPath = "English";
 
                 //Check Custom First
