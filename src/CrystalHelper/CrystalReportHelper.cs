@@ -589,10 +589,8 @@ namespace CrystalHelper
 
             foreach (FormulaFieldDefinition item in doc.DataDefinition.FormulaFields)
             {
-                string formulaName = item.Name;
-
                 bool isValueOverride;
-                string formulaFieldValue = GetFormulaField(formulaField, formulaName, item.Text, out isValueOverride);
+                string formulaFieldValue = GetFormulaField(formulaField, item.Name, item.Text, out isValueOverride);
 
                 if (isValueOverride)
                 {
@@ -602,11 +600,9 @@ namespace CrystalHelper
 
             if (changeSelectionFormula)
             {
-                List<int> inList = new List<int>();
-
                 double inListCount = Math.Round((((double)model.UserEmployees.Count) + 1) / 1000, 3);
 
-                inList = model.UserEmployees;
+                List<int> inList = model.UserEmployees;
 
                 if (isFinancialPrivilege)
                 {
